@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace UtilityLib
+{
+    public class XToolBar : ToolBar
+    {
+    }
+}
