@@ -34,6 +34,13 @@ namespace StudentProgressTracker
 			}
 		}
 
+		public void PopulateParent(Grades parent)
+		{
+			this.Parent = parent;
+			foreach (var cycle in this.Cycles)
+				cycle.PopulateParent(this);
+		}
+
 		public bool IsSameAs(Course old)
 		{
 			if (old == null || this.Cycles.Count != old.Cycles.Count)

@@ -36,6 +36,13 @@ namespace StudentProgressTracker
 			this.Detail = new Detail(this, src);
 		}
 
+		public void PopulateParent(Course parent)
+		{
+			this.Parent = parent;
+			if (this.Detail != null)
+				this.Detail.PopulateParent(this);
+		}
+
 		public bool IsSameAs(Cycle old)
 		{
 			if (this.Exclude || (old != null && old.Exclude))

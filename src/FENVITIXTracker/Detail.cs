@@ -43,6 +43,11 @@ namespace StudentProgressTracker
 			}
 		}
 
+		public void PopulateParent(Cycle parent)
+		{
+			this.Parent = parent;
+		}
+
 		public bool IsSameAs(Detail old)
 		{
 			if (this.Categories.Count != old.Categories.Count)

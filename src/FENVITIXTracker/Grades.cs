@@ -76,6 +76,13 @@ namespace StudentProgressTracker
             return lastCycles;
 		}
 
+		public void PopulateParent(Student parent)
+		{
+			this.Parent = parent;
+			foreach (var course in this.Courses)
+				course.PopulateParent(this);
+		}
+
 		public bool IsSameAs(Grades old)
 		{
 			if (this.Courses.Count != old.Courses.Count)

@@ -318,6 +318,67 @@ namespace StudentProgressTracker
             }
         }
 
+        /// <summary>
+        /// Drives the monitoring run, one loaded page at a time: login, student list, each student's
+        /// grade table and cycle pages, and at the end the snapshot and its report.
+        /// </summary>
+        private void ProcessContent(WebBrowserCtrl webCtrl)
+        {
+            var url = webCtrl.Url;
+            var html = webCtrl.WebBrowser.Document.Body.OuterHtml;
+
+            if (_student != null && url.EndsWith("student_id=" + _student.Id))
+            {
+                webCtrl.Navigate(Options.Instance.ProgressUrl);
+            }
+            else if (_student != null && url == Options.Instance.ProgressUrl)
+            {
+                _cycles = _student.Grades.Process(html);
+                if (_cycles.Count == 0) OpenStudent(webCtrl, _family.GetNextStudent(_student));
+            }
+            else if (_cycles != null && _cycles.Count > 0 && url.StartsWith(Options.Instance.ProgressUrl))
+            {
+                _cycles[0].Process(html);
+                _cycles.RemoveAt(0);
+                if (_cycles.Count == 0) OpenStudent(webCtrl, _family.GetNextStudent(_student));
+            }
+            else if (url.StartsWith(Options.Instance.StudentListUrl))
+            {
+                _family = new Family(html);
+                OpenStudent(webCtrl, _family.GetNextStudent(null));
+            }
+            else if (url.StartsWith(Options.Instance.InitialUrl))
+            {
+                LoginToHomeAccess(webCtrl);
+            }
+        }
+
+        private void OpenStudent(WebBrowserCtrl webCtrl, Student student)
+        {
+            _student = student;
+            _cycles = null;
+            if (student != null)
+            {
+                this.tbName.Text = student.FirstName;
+                webCtrl.Navigate(new Uri(new Uri(Options.Instance.StudentListUrl), "DailySummary.aspx?student_id=" + student.Id).ToString());
+                return;
+            }
+
+            this.StartChecking = false;
+            this.tbName.Text = this.tbStatus.Text = string.Empty;
+            _family.SaveXml();
+            var email = Options.Instance.EmailSetup;
+            if (email.IsSendEmail && email.IsWebMailByGoogle)
+            {
+                this.PrepareDiffDocument(_family0, _family);
+            }
+            else
+            {
+                this.PrepareDiffDocument(_family0, _family, false);
+                if (email.IsSendEmail) this.SendEmailBySMTP();
+            }
+        }
+
         private void LoginToHomeAccess(WebBrowserCtrl webCtrl)
         {
             if (webCtrl.Url.StartsWith(Options.Instance.InitialUrl))

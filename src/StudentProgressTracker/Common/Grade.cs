@@ -128,6 +128,14 @@ namespace StudentProgressTracker
             return f;
         }
 
+        public void PopulateParent(object parent)
+        {
+            foreach (var student in this.Students)
+            {
+                student.PopulateParent(this);
+            }
+        }
+
         public static Family LoadCurrent()
         {
             return Load(GetFileName());
@@ -179,6 +187,12 @@ namespace StudentProgressTracker
             }
 
             return sb.ToString();
+        }
+
+        public void PopulateParent(Family parent)
+        {
+            this.Parent = parent;
+            this.Grades.PopulateParent(this);
         }
 
         public string GetHtml(bool includingDetail = true)

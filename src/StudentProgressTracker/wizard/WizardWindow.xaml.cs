@@ -39,6 +39,11 @@ namespace StudentProgressTracker.Wizard
             }
         }
 
+        private void pwdHomeAccess_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            Options.Instance.HomeAccessPassword = this.pwdHomeAccess.Password;
+        }
+
         private void Hyperlink_ReqeuestNavigate(object sender, RequestNavigateEventArgs e)
         {
             e.Handled = true;
