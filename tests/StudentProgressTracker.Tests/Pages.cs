@@ -1,4 +1,8 @@
 using StudentProgressTracker.Settings;
+using Xunit;
+
+// The tests set Options.Instance.DownloadCycles, which all of them share
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace StudentProgressTracker.Tests
 {
