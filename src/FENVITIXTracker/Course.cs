@@ -57,7 +57,7 @@ namespace StudentProgressTracker
             sb.AppendFormat("<tr><td>{0}<td>{1}<td>{2}", this.TeacherName, this.CourseName, this.Period);
             for (int cnt = 0; cnt < this.Cycles.Count; cnt++)
 			{
-                if (old == null)
+                if (old == null || cnt >= old.Cycles.Count)
 				{
 					sb.AppendFormat("<td><font color=red>{0}</font>", this.Cycles[cnt].Text.ToHtml());
 				}
@@ -83,7 +83,7 @@ namespace StudentProgressTracker
 
 			for (int cnt = 0; cnt < this.Cycles.Count; cnt++)
 			{
-				if (old == null)
+				if (old == null || cnt >= old.Cycles.Count)
 				{
 					sb.AppendFormat("<td><font color=red>{0}</font>", this.Cycles[cnt].Text.ToHtml());
 				}

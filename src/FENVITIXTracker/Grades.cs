@@ -103,7 +103,7 @@ namespace StudentProgressTracker
             sb.AppendFormat("<tr><td><b>{0}</tr>\n", string.Join("<td><b>", Headers));
 			for (int cnt = 0; cnt < this.Courses.Count; cnt++)
 			{
-				Course oldCourse = old.Courses.SingleOrDefault(x => x.CourseName == this.Courses[cnt].CourseName);
+				Course oldCourse = old.Courses.SingleOrDefault(x => x.CourseName == this.Courses[cnt].CourseName && x.Period == this.Courses[cnt].Period);
 				sb.AppendFormat("{0}\n", this.Courses[cnt].GetDifferenceInSummary(oldCourse));
 			}
 			sb.Append("</table>\n");
@@ -116,7 +116,7 @@ namespace StudentProgressTracker
 			var sb = new StringBuilder();
 			for (int cnt = 0; cnt < this.Courses.Count; cnt++)
 			{
-				Course oldCourse = old.Courses.SingleOrDefault(x => x.CourseName == this.Courses[cnt].CourseName);
+				Course oldCourse = old.Courses.SingleOrDefault(x => x.CourseName == this.Courses[cnt].CourseName && x.Period == this.Courses[cnt].Period);
 				if (!this.Courses[cnt].IsSameAs(oldCourse))
 					sb.AppendFormat("{0}", this.Courses[cnt].GetDifferenceInDetails(oldCourse));
 			}

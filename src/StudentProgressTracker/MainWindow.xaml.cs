@@ -26,6 +26,7 @@ namespace StudentProgressTracker
         private Family _family;
         private Family _family0;
         private Student _student;
+        private WebBrowserCtrl _webCtrl;
         private List<Cycle> _cycles;
 
         private bool _monitorEnabled;
@@ -61,6 +62,7 @@ namespace StudentProgressTracker
             this.FetchHistoryFiles();
             this.tabControl.SelectionChanged += tabControl_SelectionChanged;
             this.AddWebBrowserTab(Options.Instance.InitialUrl, true);
+            _webCtrl = this.CurrentWebCtrl;
 
             if (Options.Instance.IsSetup == false)
             {
@@ -207,12 +209,13 @@ namespace StudentProgressTracker
 
         private void GoHome_Click(object sender, RoutedEventArgs e)
         {
+            if (this.CurrentWebCtrl == null) return;
             this.CurrentWebCtrl.Navigate(Options.Instance.StudentListUrl);
         }
 
         private void GoBack_Click(object sender, RoutedEventArgs e)
         {
-            if (this.CurrentWebCtrl.WebBrowser.CanGoBack)
+            if (this.CurrentWebCtrl != null && this.CurrentWebCtrl.WebBrowser.CanGoBack)
             {
                 this.CurrentWebCtrl.WebBrowser.GoBack();
             }
@@ -220,7 +223,7 @@ namespace StudentProgressTracker
 
         private void GoForward_Click(object sender, RoutedEventArgs e)
         {
-            if (this.CurrentWebCtrl.WebBrowser.CanGoForward)
+            if (this.CurrentWebCtrl != null && this.CurrentWebCtrl.WebBrowser.CanGoForward)
             {
                 this.CurrentWebCtrl.WebBrowser.GoForward();
             }
@@ -228,6 +231,7 @@ namespace StudentProgressTracker
 
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
+            if (this.CurrentWebCtrl == null) return;
             this.CurrentWebCtrl.WebBrowser.Refresh();
         }
 
@@ -296,9 +300,14 @@ namespace StudentProgressTracker
                         _family0 = Family.Load(string.Format("{0}", this.cmbRef.SelectedItem));
                     }
 
-                    var item = this.tabControl.Items[0] as TabItem;
-                    var webCtrl = item.Content as WebBrowserCtrl;
-                    if (webCtrl.Url.StartsWith(Options.Instance.StudentListUrl))
+                    // The first tab runs the monitoring; once closed, a new one takes its place
+                    var webCtrl = _webCtrl;
+                    if (!this.tabControl.Items.Contains(webCtrl.Tag))
+                    {
+                        this.AddWebBrowserTab(Options.Instance.InitialUrl, true);
+                        _webCtrl = this.CurrentWebCtrl;
+                    }
+                    else if (webCtrl.Url.StartsWith(Options.Instance.StudentListUrl))
                     {
                         ProcessContent(webCtrl);
                     }
@@ -381,7 +390,7 @@ namespace StudentProgressTracker
 
         private void LoginToHomeAccess(WebBrowserCtrl webCtrl)
         {
-            if (webCtrl.Url.StartsWith(Options.Instance.InitialUrl))
+            if (webCtrl != null && webCtrl.Url.StartsWith(Options.Instance.InitialUrl))
             {
                 webCtrl.Login(Options.Instance.HomeAccessUserName, Options.Instance.HomeAccessPassword,
                     "<input name=\"ctl00$plnMain$txtLogin\"", 
@@ -425,6 +434,7 @@ namespace StudentProgressTracker
 
         private void SendEmailByGmail(WebBrowserCtrl webCtrl)
         {
+            if (webCtrl == null) return;
             ((IHTMLDocument2)webCtrl.HTMLDocument2).execCommand("SelectAll", false, 0);
             ((IHTMLDocument2)webCtrl.HTMLDocument2).execCommand("Copy", false, 0);
 

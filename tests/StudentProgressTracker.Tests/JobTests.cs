@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace StudentProgressTracker.Tests
@@ -82,6 +83,23 @@ namespace StudentProgressTracker.Tests
             Assert.Contains("<span class=change>Good work &rarr; Great work</span>", diff);
             Assert.Contains("Details of changes for Anna", diff);
             Assert.Contains("No changes detected for", Pages.ReadFamily().GetDifference(old));
+
+            // A student added at the top of the list is reported whole; the others keep their pairs
+            var grown = Pages.ReadFamily(studentList: Pages.StudentList.Replace("<div>", "<div><a href=\"DailySummary.aspx?student_id=100\">Smith, Cara</a>\n"));
+            Assert.False(grown.IsSameAs(old));
+            diff = grown.GetDifference(old);
+            Assert.DoesNotContain("for Cara", diff);
+            Assert.Contains("No changes detected for Anna", diff);
+
+            // A new cycle column shows as new in each student's summary and details
+            var table = Pages.GradeTable.Replace("Exam 1</th>", "Exam 1</th><th>Cycle 3</th>")
+                .Replace("<td>&nbsp;</td>", "<td>&nbsp;</td><td>93</td>").Replace("<td></td></tr>", "<td></td><td>77</td></tr>");
+            Assert.Equal(4, Regex.Matches(Pages.ReadFamily(gradeTable: table).GetDifference(old), "<td><font color=red>93</font>").Count);
+
+            // Two courses of the same name are told apart by their periods
+            var sameNames = Pages.GradeTable.Replace("English", "Math");
+            diff = Pages.ReadFamily(gradeTable: sameNames.Replace(">85<", ">80<")).GetDifference(Pages.ReadFamily(gradeTable: sameNames));
+            Assert.Contains("<span class=change>85 &rarr; 80</span>", diff);
         }
 
         [Fact]

@@ -37,13 +37,14 @@ namespace StudentProgressTracker.Tests
             "<tr><td>Average</td><td></td><td></td><td>N/A</td><td></td></tr>\n</table>\n" +
             "<span class=GradeDetailTextHeader>Teacher Note</span><p class=GradeDetailText>Good work</p>";
 
-        public static Family ReadFamily(string cyclePage = CyclePage, int downloadCycles = 1)
+        public static Family ReadFamily(string cyclePage = CyclePage, int downloadCycles = 1,
+            string gradeTable = GradeTable, string studentList = StudentList)
         {
             Options.Instance.DownloadCycles = downloadCycles;
-            var family = new Family(StudentList);
+            var family = new Family(studentList);
             for (var student = family.GetNextStudent(null); student != null; student = family.GetNextStudent(student))
             {
-                foreach (var cycle in student.Grades.Process(GradeTable))
+                foreach (var cycle in student.Grades.Process(gradeTable))
                 {
                     cycle.Process(cyclePage);
                 }

@@ -58,7 +58,8 @@ namespace StudentProgressTracker
         {
             for (int i = 0; i < this.Students.Count; i++)
             {
-                if (this.Students[i].IsSameAs(old.Students[i]) == false)
+                var oldStudent = old.Students.FirstOrDefault(x => x.Id == this.Students[i].Id);
+                if (oldStudent == null || this.Students[i].IsSameAs(oldStudent) == false)
                 {
                     return false;
                 }
@@ -74,7 +75,8 @@ namespace StudentProgressTracker
             var sb = new StringBuilder();
             for (int i = 0; i < this.Students.Count; i++)
             {
-                sb.AppendFormat("{0}\n", this.Students[i].GetDifference(old.Students[i]));
+                var oldStudent = old.Students.FirstOrDefault(x => x.Id == this.Students[i].Id);
+                sb.AppendFormat("{0}\n", oldStudent == null ? this.Students[i].GetHtml() : this.Students[i].GetDifference(oldStudent));
             }
             return sb.ToString();
         }
